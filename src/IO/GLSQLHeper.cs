@@ -1,0 +1,9 @@
+namespace PWCore.IO
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    class GLSQLHeper
+    {
+    }
+}
