@@ -5,7 +5,6 @@ using System.Text;
 using System.Net.Sockets;
 using System.Threading;
 using PWCore.Model;
-using PWCore.Control;
 using System.Timers;
 
 namespace PWCore.IO
