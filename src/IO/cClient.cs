@@ -122,14 +122,18 @@ namespace PWCore.IO
                 }
                 catch (Exception e)
                 {
+                    // Once the match has ended, the server closes the players itself
+                    // (PlayerDestroy), and the loop ends.
+                    if (gameInstance.GameState == IGameState.EndGame)
+                        break;
                     // On a receive error the player is dropped, logged as crashed with "C
                     // <player>", and the loop keeps going. If the socket stays broken, this can
                     // repeat on every pass.
-                    gameInstance.s_planetWar.DropPlayer(this.Index + 1);
                     gameInstance.getMyLog().Errors(Index, e.Message);
                     gameInstance.getMyLog().WriteLine("Player " + Index + " crashed");
                     gameInstance.WriteGameLog("C " + (Index + 1) + "\n", false);
                     gameInstance.liveLog += "C " + (Index + 1) + "\n";
+                    gameInstance.s_planetWar.DropPlayer(this.Index + 1);
                  }
                 Thread.Sleep(50);
             }   
@@ -243,6 +247,8 @@ namespace PWCore.IO
                         // A bare "go\n" means no orders, so nothing is issued. Otherwise
                         // everything before the first "go" is taken as newline-separated orders.
                         // For example, "1 2 5\ngo\n" becomes "1 2 5\n".
+                        if (mgs.IndexOf("go") != -1)
+                            m_iRequestSent = 0;
                         if (mgs.IndexOf("go") != -1 && !mgs.Equals("go\n"))
                         {
                             mgs = mgs.Substring(0, mgs.IndexOf("go"));
@@ -265,8 +271,6 @@ namespace PWCore.IO
                                 SendToClient(IComState.CLIENT_END_PLAY, IComState.CLIENT_INFO_LOSE);
                                 m_iPlayerState = IPlayerState.LoseGame;
                             }
-
-                            m_iRequestSent = 0;
                         }
                     }
 

@@ -82,6 +82,7 @@ namespace PWCore.IO
                 IServerDef.NUMBER_PLAYERS_IN_ONE_GAME = numPlayers;
 				PlayerInit();
 				GameUpdate();
+				PlayerDestroy();
 			}
 			catch(Exception)
 			{				
@@ -201,6 +202,7 @@ namespace PWCore.IO
             int result = 0;
             int winnerID = 0;
             this.currentSet = 0;
+            this.gameLog = "";
             // Two score slots, one per player in a two-player match.
             this.scoreList = new List<int>(2);
             scoreList.Add(0);
