@@ -10,8 +10,7 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public enum GraphicsProfile
     {
-        Reach,
-        HiDef
+        Reach
     }
 
     public class GraphicsAdapter
