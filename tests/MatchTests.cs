@@ -16,7 +16,8 @@ using Xunit;
 namespace PWCore.Tests
 {
     /// <summary>
-    /// Whole matches over TCP on the loopback address, most on Map/map0.txt of the tests' own data.
+    /// Whole matches and their players over TCP on the loopback address, most on Map/map0.txt of
+    /// the tests' own data.
     /// </summary>
     public class MatchTests
     {
@@ -55,6 +56,12 @@ namespace PWCore.Tests
                 Assert.EndsWith("W 2", log);
                 Assert.Equal(IComState.CLIENT_INFO_LOSE, await cheat);
                 Assert.Equal(IComState.CLIENT_INFO_WIN, await idle);
+
+                // The same match again on the same server: game.log holds the new match alone.
+                match.Again();
+                cheat = match.Connect(() => ScriptedBot.Play(match.Port, state => "1 2 1000\ngo\n"));
+                idle = match.Connect(() => ScriptedBot.Play(match.Port, state => "go\n"));
+                Assert.Equal(log, match.Finish());
             }
         }
 
@@ -94,12 +101,57 @@ namespace PWCore.Tests
             }
         }
 
+        [Fact]
+        public void MissingMap_EndsTheMatch_AndClosesThePlayers()
+        {
+            using (Match match = new Match(100, 1000))
+            {
+                match.Connect(() => ScriptedBot.Play(match.Port, state => "go\n"));
+                match.Connect(() => ScriptedBot.Play(match.Port, state => "go\n"));
+
+                // The match stops when it loads the map, so it writes no game.log.
+                Assert.Throws<FileNotFoundException>(() => match.Finish());
+                Assert.All(match.Game.PlayerHandlers, player => Assert.Null(player.Client));
+            }
+        }
+
+        [Fact]
+        public void ReceiveLoop_EndsWhenEitherSideClosesTheConnection()
+        {
+            cGame game = new cGame();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                game.s_planetWar = new cPlanetWars("");
+                foreach (bool botCloses in new[] { true, false })
+                {
+                    using (TcpClient bot = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+                    {
+                        cActor player = new cActor(listener.AcceptSocket(), game);
+                        Task loop = Task.Factory.StartNew(player.RecieveMgs, TaskCreationOptions.LongRunning);
+                        Thread.Sleep(200);
+                        if (botCloses)
+                            bot.Close();
+                        else
+                            player.Close();
+                        Assert.True(loop.Wait(5000));
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                game.getMyLog().Dispose();
+            }
+        }
+
         /// <summary>
-        /// A cGame on the loopback address and a free port, playing one match at the highest speed.
+        /// A cGame on the loopback address and a free port, playing matches at the highest speed.
         /// </summary>
         private class Match : cGame, IDisposable
         {
-            private readonly Thread m_Thread;
+            private Thread m_Thread;
 
             public Match(int turns, int map) : base(IPAddress.Loopback, 0)
             {
@@ -111,8 +163,17 @@ namespace PWCore.Tests
                 File.Delete("game.log");
                 Start();
                 Port = ((IPEndPoint)LocalEndpoint).Port;
+                Again();
+            }
+
+            /// <summary>
+            /// Starts a match, once the last one has ended, and waits until it accepts players.
+            /// </summary>
+            public void Again()
+            {
                 m_Thread = new Thread(() => GameStart(2));
                 m_Thread.Start();
+                Assert.True(SpinWait.SpinUntil(() => PlayerHandlers != null && CurrConnectedPlayer == 0, 10000));
             }
 
             public int Port { get; private set; }

@@ -43,14 +43,17 @@ namespace PWCore.IO
         /// <summary>
         /// Each read dequeues a message, so reading this property twice consumes two messages. With
         /// an empty queue it returns a fresh zeroed buffer, whose code is 0 and so matches no
-        /// IComState code.
+        /// IComState code. The receive loop fills the queue from its own thread, so both lock it.
         /// </summary>
         public byte[] CurrentBufferMgs
         {
             get
             {
-                if (m_QueueMgsList.Count > 0)
-                    return m_QueueMgsList.Dequeue();
+                lock (m_QueueMgsList)
+                {
+                    if (m_QueueMgsList.Count > 0)
+                        return m_QueueMgsList.Dequeue();
+                }
                 return new byte[BUFFER_RECEIVE_MAX];
             }
         }
@@ -103,9 +106,9 @@ namespace PWCore.IO
         }
 
         /// <summary>
-        /// This loop runs forever and should be on its own thread. Each Receive fills one whole
-        /// 2048-byte buffer and queues it. The loop assumes that one message arrives per Receive,
-        /// and it does not put split or merged TCP segments back together.
+        /// This loop runs until the connection is closed and should be on its own thread. Each
+        /// Receive fills one whole 2048-byte buffer and queues it. The loop assumes that one message
+        /// arrives per Receive, and it does not put split or merged TCP segments back together.
         /// </summary>
         public void RecieveMgs()
         {
@@ -116,19 +119,24 @@ namespace PWCore.IO
                 {
                     if (Client != null && Client.Connected)
                     {
-                        Client.Receive(buffer);
-                        m_QueueMgsList.Enqueue(buffer);
+                        // 0 bytes means that the client has closed its end.
+                        if (Client.Receive(buffer) == 0)
+                            break;
+                        lock (m_QueueMgsList)
+                            m_QueueMgsList.Enqueue(buffer);
                     }
+                    else
+                        break;
                 }
                 catch (Exception e)
                 {
-                    // Once the match has ended, the server closes the players itself
-                    // (PlayerDestroy), and the loop ends.
-                    if (gameInstance.GameState == IGameState.EndGame)
+                    // Once the match has ended or stopped on an error, the server closes the
+                    // players itself (PlayerDestroy), and the loop ends.
+                    if (gameInstance.GameState == IGameState.EndGame || gameInstance.GameState == IGameState.Exception)
                         break;
-                    // On a receive error the player is dropped, logged as crashed with "C
-                    // <player>", and the loop keeps going. If the socket stays broken, this can
-                    // repeat on every pass.
+                    // On a receive error the player is dropped and logged as crashed with "C
+                    // <player>". The socket is then no longer connected, so the next pass ends
+                    // the loop.
                     gameInstance.getMyLog().Errors(Index, e.Message);
                     gameInstance.getMyLog().WriteLine("Player " + Index + " crashed");
                     gameInstance.WriteGameLog("C " + (Index + 1) + "\n", false);

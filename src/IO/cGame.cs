@@ -74,19 +74,24 @@ namespace PWCore.IO
 		
 		public void GameStart(int numPlayers)
 		{			
-			// Any exception from accepting players or playing ends this match silently; the
-			// caller's loop then starts the next one.
+			// Any exception from accepting players or playing ends this match and is logged; the
+			// players are closed however the match ends, and the caller's loop then starts the
+			// next one.
 			try
 			{
                 // Sets a shared static that the arrays and every player loop below are sized by.
                 IServerDef.NUMBER_PLAYERS_IN_ONE_GAME = numPlayers;
 				PlayerInit();
 				GameUpdate();
-				PlayerDestroy();
 			}
-			catch(Exception)
+			catch(Exception e)
 			{				
-				
+				m_iState = IGameState.Exception;
+				myLog.WriteLine("The match stopped: " + e.Message);
+			}
+			finally
+			{
+				PlayerDestroy();
 			}
 		}
 
@@ -139,12 +144,12 @@ namespace PWCore.IO
 			}
 		}
 		
-		//kill all sockets after one game is ended
+		//kill all sockets after one game is ended; a slot is empty when accepting stopped early
 		private void PlayerDestroy(){
 		
 			for(int i = 0; i < IServerDef.NUMBER_PLAYERS_IN_ONE_GAME; ++i)
 			{
-                if (PlayerHandlers[i].Connected)
+                if (PlayerHandlers[i] != null && PlayerHandlers[i].Connected)
                 {
                     PlayerHandlers[i].Close();
                 }
