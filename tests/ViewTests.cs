@@ -40,6 +40,12 @@ namespace PWCore.Tests
         {
             using (cUniverse universe = Open())
             {
+                // A map that is not a number starts nothing and leaves the inputs open.
+                Item(universe, "txtMapid").Text = "three";
+                Item(universe, "btnStart").PerformClick();
+                Assert.True(Item(universe, "txtMapid").Enabled);
+                Assert.Null(universe.myGame);
+
                 Item(universe, "txtTurnLimit").Text = "7";
                 Item(universe, "txtMapid").Text = "3";
                 Item(universe, "btnStart").PerformClick();
@@ -73,14 +79,26 @@ namespace PWCore.Tests
             {
                 System.Windows.Forms.Timer timer = (System.Windows.Forms.Timer)typeof(cUniverse)
                     .GetField("updateTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(universe);
-                Item(universe, "btnAddSpd").PerformClick();
-                Assert.Equal(2, IServerDef.FPS);
-                Assert.Equal(50, timer.Interval);
-                Item(universe, "btnDecSpd").PerformClick();
-                Item(universe, "btnDecSpd").PerformClick();
-                Assert.Equal(1, IServerDef.FPS);
-                Assert.Equal(100, timer.Interval);
-                universe.logForm.Dispose();
+                try
+                {
+                    Item(universe, "btnAddSpd").PerformClick();
+                    Assert.Equal(2, IServerDef.FPS);
+                    Assert.Equal(50, timer.Interval);
+                    Item(universe, "btnDecSpd").PerformClick();
+                    Item(universe, "btnDecSpd").PerformClick();
+                    Assert.Equal(1, IServerDef.FPS);
+                    Assert.Equal(100, timer.Interval);
+
+                    // An interval of 0 gives the shortest period that the timer takes.
+                    Item(universe, "txtGameInterval").Text = "0";
+                    Item(universe, "btnDecSpd").PerformClick();
+                    Assert.Equal(1, timer.Interval);
+                }
+                finally
+                {
+                    IServerDef.GAME_INTERVAL = 1;
+                    universe.logForm.Dispose();
+                }
             }
         }
 

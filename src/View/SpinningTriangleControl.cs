@@ -136,7 +136,7 @@ namespace PWCore.View
                         try
                         {
                             // If this throws, currTurn is left unchanged, so the rebuild is tried
-                            // again on the next frame.
+                            // again on the next frame; until one succeeds there is nothing to draw.
                             _planetwar = new cPlanetWars(myGame.s_planetWar.PWToString());
                             currTurn = myGame.s_planetWar.NumTurns;
                             microTurn = IServerDef.FPS_VIEW;
@@ -146,11 +146,14 @@ namespace PWCore.View
 
                         }
                     }
-                    DrawPlanets();
-                    DrawFleets();
-                    DrawString("Turn: " + currTurn, 700, 60);
-                    DrawString("P1: " + _planetwar.TotalPower(1), 700, 80);
-                    DrawString("P2: " + _planetwar.TotalPower(2), 700, 100);
+                    if (_planetwar != null)
+                    {
+                        DrawPlanets();
+                        DrawFleets();
+                        DrawString("Turn: " + currTurn, 700, 60);
+                        DrawString("P1: " + _planetwar.TotalPower(1), 700, 80);
+                        DrawString("P2: " + _planetwar.TotalPower(2), 700, 100);
+                    }
                 }
                 if (myGame.GameState == IGameState.EndGame)
                 {

@@ -85,12 +85,19 @@ namespace PWCore.View
 		public void ServerTask()
 		{			
 		    // Plays matches back to back while m_isPlaying stays true, reading the toolbar text
-		    // each round; a non-numeric turn limit or player count throws out of this loop.
+		    // each round; Start has checked that the turn limit is an integer, and the player count
+		    // cannot be edited.
 		    while (m_isPlaying)
 		    {
-		        // Runs on the worker thread but reads toolbar text boxes owned by the UI thread.
-		        myGame.maxTurns = int.Parse(txtTurnLimit.Text);
-		        myGame.GameStart(int.Parse(txtNumPlayers.Text));
+		        // Runs on the worker thread, so the toolbar text boxes are read on the UI thread
+		        // that owns them.
+		        int numPlayers = 0;
+		        Invoke((MethodInvoker)delegate
+		        {
+		            myGame.maxTurns = int.Parse(txtTurnLimit.Text);
+		            numPlayers = int.Parse(txtNumPlayers.Text);
+		        });
+		        myGame.GameStart(numPlayers);
 		        // Waits a minute between matches before accepting a new set of players.
 		        Thread.Sleep(60000);
 		    }
@@ -110,10 +117,10 @@ namespace PWCore.View
 		[STAThread]
 		public static void Main(string[] args)
 		{
-			// The form is built before visual styles are enabled, so the constructor and the log
-			// form shown in Init run first.
-			cUniverse univ = new cUniverse();
+			// Visual styles apply only to controls created after they are enabled, so they come
+			// before the form and the log form shown in Init.
 			Application.EnableVisualStyles();
+			cUniverse univ = new cUniverse();
 			Application.Run(univ);
 		}
 
@@ -124,13 +131,14 @@ namespace PWCore.View
         {
             IServerDef.AddFPS();
             // Keeps the redraw period in step with the new FPS, using the same formula as Init.
-            updateTimer.Interval = 1000 * IServerDef.GAME_INTERVAL / (IServerDef.FPS * IServerDef.FPS_VIEW);
+            // The timer takes no period under 1 ms, which an interval of 0 or less would give.
+            updateTimer.Interval = Math.Max(1, 1000 * IServerDef.GAME_INTERVAL / (IServerDef.FPS * IServerDef.FPS_VIEW));
         }
 
         private void btnDecSpd_Click(object sender, EventArgs e)
         {
             IServerDef.DecFPS();
-            updateTimer.Interval = 1000 * IServerDef.GAME_INTERVAL / (IServerDef.FPS * IServerDef.FPS_VIEW);
+            updateTimer.Interval = Math.Max(1, 1000 * IServerDef.GAME_INTERVAL / (IServerDef.FPS * IServerDef.FPS_VIEW));
         }
 
         private void btnExit_Click(object sender, EventArgs e)
@@ -140,6 +148,11 @@ namespace PWCore.View
 
         private void btnStart_Click(object sender, EventArgs e)
         {
+            // Nothing starts unless the map and the turn limit are integers, so that other text
+            // can still be corrected.
+            int mapID;
+            if (!Int32.TryParse(txtMapid.Text, out mapID) || !Int32.TryParse(txtTurnLimit.Text, out _))
+                return;
             // Inputs are locked once play starts so the settings cannot change under a running
             // server.
             m_isPlaying = true;
@@ -148,8 +161,8 @@ namespace PWCore.View
             this.txtTurnLimit.Enabled = false;
             this.txtMapid.Enabled = false;
             myGame = new cGame();
-            // Throws if the map field is not an integer; -1 asks for a random map.
-            myGame.mapID = int.Parse(txtMapid.Text);
+            // -1 asks for a random map.
+            myGame.mapID = mapID;
             // The listener must be started before the worker begins accepting players.
             myGame.Start();
             m_bgWorker = new BackgroundWorker();
