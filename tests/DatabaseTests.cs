@@ -85,6 +85,7 @@ namespace PWCore.Tests
             cMatch matches = new cMatch();
             int kept = Insert(matches, 2, "3, 0, 7");
             int wrong = Insert(matches, 3, "3, 0, 7");
+            Assert.Contains(matches.getAllMatch(), m => m._matchID == kept && m._botWinID == 0);
 
             Assert.Contains(matches.getUnplayedMatch(), m => m._matchID == kept && m._botList == "3, 0, 7");
             Assert.Null(matches.getMatchByID(wrong));

@@ -48,23 +48,30 @@ namespace PWCore.Model
             cBot bot = null;
             mySql.OpenCon();
             MySql.Data.MySqlClient.MySqlDataReader reader = mySql.ExecuteReader(sql);
-            // When no row matches, the method returns null. If several rows match, only the first
-            // is read.
-            if (reader.HasRows)
+            try
             {
-                reader.Read();
-                bot = new cBot();
-                bot._botID = reader.GetInt32(COLUMN_ID);
-                bot._botName = reader.GetString(COLUMN_BOT_NAME);
-                bot._userID = reader.GetInt32(COLUMN_USER_ID);
-                bot._isDefault = reader.GetBoolean(COLUMN_IS_DEFAULT);
-                bot._botPath = reader.GetString(COLUMN_BOT_PATH);
+                // When no row matches, the method returns null. If several rows match, only the
+                // first is read.
+                if (reader.HasRows)
+                {
+                    reader.Read();
+                    bot = new cBot();
+                    bot._botID = reader.GetInt32(COLUMN_ID);
+                    bot._botName = reader.GetString(COLUMN_BOT_NAME);
+                    bot._userID = reader.GetInt32(COLUMN_USER_ID);
+                    bot._isDefault = reader.GetBoolean(COLUMN_IS_DEFAULT);
+                    bot._botPath = reader.GetString(COLUMN_BOT_PATH);
 
+                }
             }
-            // The reader has to be closed before CloseCon, because the connection allows only one
-            // open reader at a time.
-            reader.Close();
-            mySql.CloseCon();
+            finally
+            {
+                // The reader has to be closed before CloseCon, because the connection allows only
+                // one open reader at a time. Both are closed also when a getter throws, as it does
+                // on a NULL column, so that this instance can run its next query.
+                reader.Close();
+                mySql.CloseCon();
+            }
             return bot;
         }
 
@@ -79,22 +86,28 @@ namespace PWCore.Model
             cBot bot = null;
             mySql.OpenCon();
             MySql.Data.MySqlClient.MySqlDataReader reader = mySql.ExecuteReader(sql);
-            if (reader.HasRows)
+            try
             {
-                while (reader.Read())
+                if (reader.HasRows)
                 {
-                    bot = new cBot();
-                    bot._botID = reader.GetInt32(COLUMN_ID);
-                    bot._botName = reader.GetString(COLUMN_BOT_NAME);
-                    bot._userID = reader.GetInt32(COLUMN_USER_ID);
-                    bot._isDefault = reader.GetBoolean(COLUMN_IS_DEFAULT);
-                    bot._botPath = reader.GetString(COLUMN_BOT_PATH);
+                    while (reader.Read())
+                    {
+                        bot = new cBot();
+                        bot._botID = reader.GetInt32(COLUMN_ID);
+                        bot._botName = reader.GetString(COLUMN_BOT_NAME);
+                        bot._userID = reader.GetInt32(COLUMN_USER_ID);
+                        bot._isDefault = reader.GetBoolean(COLUMN_IS_DEFAULT);
+                        bot._botPath = reader.GetString(COLUMN_BOT_PATH);
 
-                    botList.Add(bot);
+                        botList.Add(bot);
+                    }
                 }
             }
-            reader.Close();
-            mySql.CloseCon();
+            finally
+            {
+                reader.Close();
+                mySql.CloseCon();
+            }
             return botList;
         }
 
@@ -108,22 +121,28 @@ namespace PWCore.Model
             cBot bot = null;
             mySql.OpenCon();
             MySql.Data.MySqlClient.MySqlDataReader reader = mySql.ExecuteReader(sql);
-            if (reader.HasRows)
+            try
             {
-                while (reader.Read())
+                if (reader.HasRows)
                 {
-                    bot = new cBot();
-                    bot._botID = reader.GetInt32(COLUMN_ID);
-                    bot._botName = reader.GetString(COLUMN_BOT_NAME);
-                    bot._userID = reader.GetInt32(COLUMN_USER_ID);
-                    bot._isDefault = reader.GetBoolean(COLUMN_IS_DEFAULT);
-                    bot._botPath = reader.GetString(COLUMN_BOT_PATH);
+                    while (reader.Read())
+                    {
+                        bot = new cBot();
+                        bot._botID = reader.GetInt32(COLUMN_ID);
+                        bot._botName = reader.GetString(COLUMN_BOT_NAME);
+                        bot._userID = reader.GetInt32(COLUMN_USER_ID);
+                        bot._isDefault = reader.GetBoolean(COLUMN_IS_DEFAULT);
+                        bot._botPath = reader.GetString(COLUMN_BOT_PATH);
 
-                    botList.Add(bot);
+                        botList.Add(bot);
+                    }
                 }
             }
-            reader.Close();
-            mySql.CloseCon();
+            finally
+            {
+                reader.Close();
+                mySql.CloseCon();
+            }
             return botList;
         }
     }

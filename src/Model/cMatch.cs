@@ -58,8 +58,9 @@ namespace PWCore.Model
 
         }
         /// <summary>
-        /// Returns null when no row has this id. Every column is read with a typed getter, so a
-        /// NULL in any of them throws.
+        /// Returns null when no row has this id. A match not played yet has NULL in botwin, read as
+        /// 0, and may have NULL in livelog and liveturn, read as null; a NULL in any other column
+        /// throws, and the reader and connection are closed all the same.
         /// </summary>
         public cMatch getMatchByID(int matchID)
         {
@@ -68,28 +69,35 @@ namespace PWCore.Model
 
             mySql.OpenCon();
             MySql.Data.MySqlClient.MySqlDataReader dataReader = mySql.ExecuteReader(insertQuery);
-            if (dataReader.HasRows)
+            try
             {
-                dataReader.Read();
-                result = new cMatch();
-                result._matchID = dataReader.GetInt32(COLUMN_ID);
-                result._numBots = dataReader.GetInt32(COLUMN_NUM_BOT);
-                result._botList = dataReader.GetString(COLUMN_BOT_LIST);
-                result._botWinID = dataReader.GetInt32(COLUMN_BOT_WIN);
-                result._mapID = dataReader.GetString(COLUMN_MAP_ID);
-                result._logPath = dataReader.GetString(COLUMN_LOG_FILE);
-                result._inProgress = dataReader.GetString(COLUMN_IN_PROGRESS);
-                result._liveLog = dataReader.GetString(COLUMN_LIVE_LOG);
-                result._liveTurn = dataReader.GetString(COLUMN_LIVE_TURN);
-                result._startTime = dataReader.GetDateTime(COLUMN_START_TIME);
+                if (dataReader.HasRows)
+                {
+                    dataReader.Read();
+                    result = new cMatch();
+                    result._matchID = dataReader.GetInt32(COLUMN_ID);
+                    result._numBots = dataReader.GetInt32(COLUMN_NUM_BOT);
+                    result._botList = dataReader.GetString(COLUMN_BOT_LIST);
+                    result._botWinID = dataReader.IsDBNull(dataReader.GetOrdinal(COLUMN_BOT_WIN)) ? 0 : dataReader.GetInt32(COLUMN_BOT_WIN);
+                    result._mapID = dataReader.GetString(COLUMN_MAP_ID);
+                    result._logPath = dataReader.GetString(COLUMN_LOG_FILE);
+                    result._inProgress = dataReader.GetString(COLUMN_IN_PROGRESS);
+                    result._liveLog = dataReader.IsDBNull(dataReader.GetOrdinal(COLUMN_LIVE_LOG)) ? null : dataReader.GetString(COLUMN_LIVE_LOG);
+                    result._liveTurn = dataReader.IsDBNull(dataReader.GetOrdinal(COLUMN_LIVE_TURN)) ? null : dataReader.GetString(COLUMN_LIVE_TURN);
+                    result._startTime = dataReader.GetDateTime(COLUMN_START_TIME);
+                }
             }
-            dataReader.Close();
-            mySql.CloseCon();
+            finally
+            {
+                dataReader.Close();
+                mySql.CloseCon();
+            }
             return result;
         }
 
         /// <summary>
-        /// Returns an empty list when the table has no rows.
+        /// Returns an empty list when the table has no rows. NULL columns are read as in
+        /// getMatchByID.
         /// </summary>
         public List<cMatch> getAllMatch()
         {
@@ -99,26 +107,32 @@ namespace PWCore.Model
 
             mySql.OpenCon();
             MySql.Data.MySqlClient.MySqlDataReader dataReader = mySql.ExecuteReader(selectQuery);
-            if (dataReader.HasRows)
+            try
             {
-                while (dataReader.Read())
+                if (dataReader.HasRows)
                 {
-                    result = new cMatch();
-                    result._matchID = dataReader.GetInt32(COLUMN_ID);
-                    result._numBots = dataReader.GetInt32(COLUMN_NUM_BOT);
-                    result._botList = dataReader.GetString(COLUMN_BOT_LIST);
-                    result._botWinID = dataReader.GetInt32(COLUMN_BOT_WIN);
-                    result._mapID = dataReader.GetString(COLUMN_MAP_ID);
-                    result._logPath = dataReader.GetString(COLUMN_LOG_FILE);
-                    result._inProgress = dataReader.GetString(COLUMN_IN_PROGRESS);
-                    result._liveLog = dataReader.GetString(COLUMN_LIVE_LOG);
-                    result._liveTurn = dataReader.GetString(COLUMN_LIVE_TURN);
-                    result._startTime = dataReader.GetDateTime(COLUMN_START_TIME);
-                    results.Add(result);
+                    while (dataReader.Read())
+                    {
+                        result = new cMatch();
+                        result._matchID = dataReader.GetInt32(COLUMN_ID);
+                        result._numBots = dataReader.GetInt32(COLUMN_NUM_BOT);
+                        result._botList = dataReader.GetString(COLUMN_BOT_LIST);
+                        result._botWinID = dataReader.IsDBNull(dataReader.GetOrdinal(COLUMN_BOT_WIN)) ? 0 : dataReader.GetInt32(COLUMN_BOT_WIN);
+                        result._mapID = dataReader.GetString(COLUMN_MAP_ID);
+                        result._logPath = dataReader.GetString(COLUMN_LOG_FILE);
+                        result._inProgress = dataReader.GetString(COLUMN_IN_PROGRESS);
+                        result._liveLog = dataReader.IsDBNull(dataReader.GetOrdinal(COLUMN_LIVE_LOG)) ? null : dataReader.GetString(COLUMN_LIVE_LOG);
+                        result._liveTurn = dataReader.IsDBNull(dataReader.GetOrdinal(COLUMN_LIVE_TURN)) ? null : dataReader.GetString(COLUMN_LIVE_TURN);
+                        result._startTime = dataReader.GetDateTime(COLUMN_START_TIME);
+                        results.Add(result);
+                    }
                 }
             }
-            dataReader.Close();
-            mySql.CloseCon();
+            finally
+            {
+                dataReader.Close();
+                mySql.CloseCon();
+            }
             return results;
         }
         /// <summary>
