@@ -56,7 +56,7 @@ namespace PWCore.IO
 		/// <summary>
 		/// Default endpoint is IServerDef.ADDRESS on port 8080.
 		/// </summary>
-		public cGame() : this(IServerDef.ADDRESS, 8080) {			
+		public cGame() : this(IServerDef.ADDRESS, IServerDef.PORT_NUMBER) {			
 		}
         public cLog myLog = new cLog();
 		protected cGame(IPAddress ipAddress, int port):
@@ -111,11 +111,10 @@ namespace PWCore.IO
             }
         }
         public string GetServerPath(string path) {
-            return @"c:\xampp\htdocs\PWPHP\public\" + path;
+            return IServerDef.ROOTPATH + path;
         }
 
         #endregion
-        const int nEmmitTimeOutTime = 45;
         public string liveLog;
 		private void PlayerInit()
 		{
@@ -169,7 +168,7 @@ namespace PWCore.IO
         {
             // A player is timed out after more than 45 counted requests; it is dropped from the
             // map (ids are 1-based) and marked lost.
-            if (e.CountNumberRequest > nEmmitTimeOutTime)
+            if (e.CountNumberRequest > IServerDef.CLIENT_TIME_OUT_COUNT)
             {
                 int playerID = (sender as cActor).Index;
                 myLog.WriteMessage("Player " + playerID + " is time out");
