@@ -44,11 +44,11 @@ namespace PWCore.Model
         /// </summary>
         public cMap getMapByID(int mapID)
         {
-            String insertQuery = "SELECT * FROM `planetwar`.`Map` where `id`=" + mapID + ";";
+            String selectQuery = "SELECT * FROM `planetwar`.`Map` where `id`=" + mapID + ";";
             cMap result = null;
 
             mySql.OpenCon();
-            MySql.Data.MySqlClient.MySqlDataReader dataReader = mySql.ExecuteReader(insertQuery);
+            MySql.Data.MySqlClient.MySqlDataReader dataReader = mySql.ExecuteReader(selectQuery);
             if (dataReader.HasRows)
             {
                 dataReader.Read();

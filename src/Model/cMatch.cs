@@ -64,11 +64,11 @@ namespace PWCore.Model
         /// </summary>
         public cMatch getMatchByID(int matchID)
         {
-            String insertQuery = "SELECT * FROM `planetwar`.`match` where `id`=" + matchID + ";";
+            String selectQuery = "SELECT * FROM `planetwar`.`match` where `id`=" + matchID + ";";
             cMatch result = null;
 
             mySql.OpenCon();
-            MySql.Data.MySqlClient.MySqlDataReader dataReader = mySql.ExecuteReader(insertQuery);
+            MySql.Data.MySqlClient.MySqlDataReader dataReader = mySql.ExecuteReader(selectQuery);
             try
             {
                 if (dataReader.HasRows)
@@ -208,26 +208,26 @@ namespace PWCore.Model
 
         public void updateWinPlayer(cMatch match, int playerWin)
         {
-            String deleteQuery = "UPDATE `planetwar`.`match` SET `botwin`=" + playerWin + " WHERE `id`=" + match._matchID;
+            String updateQuery = "UPDATE `planetwar`.`match` SET `botwin`=" + playerWin + " WHERE `id`=" + match._matchID;
             mySql.OpenCon();
-            mySql.ExecuteNonQuery(deleteQuery);
+            mySql.ExecuteNonQuery(updateQuery);
             mySql.CloseCon();
         }
         public void updateInProgress(cMatch match, bool inProgress, String liveLog, int liveturn)
         {
             // inprogress is written as 1 or 0, matching the '0' filter in getUnplayedMatch.
-            String deleteQuery = "UPDATE `planetwar`.`match` SET `inprogress`=" + (inProgress ? 1 : 0) + ", `livelog`='" + escape(liveLog) + "', `liveturn`='" + liveturn + "' WHERE `id`=" + match._matchID;
+            String updateQuery = "UPDATE `planetwar`.`match` SET `inprogress`=" + (inProgress ? 1 : 0) + ", `livelog`='" + escape(liveLog) + "', `liveturn`='" + liveturn + "' WHERE `id`=" + match._matchID;
             mySql.OpenCon();
-            mySql.ExecuteNonQuery(deleteQuery);
+            mySql.ExecuteNonQuery(updateQuery);
             mySql.CloseCon();
         }
         public void updateStartTime(cMatch match)
         {
             // The time comes from the database server's clock through NOW(), not from this
             // machine.
-            String deleteQuery = "UPDATE `planetwar`.`match` SET `starttime`=NOW() WHERE `id`=" + match._matchID;
+            String updateQuery = "UPDATE `planetwar`.`match` SET `starttime`=NOW() WHERE `id`=" + match._matchID;
             mySql.OpenCon();
-            mySql.ExecuteNonQuery(deleteQuery);
+            mySql.ExecuteNonQuery(updateQuery);
             mySql.CloseCon();
         }
         #endregion
