@@ -447,8 +447,7 @@ namespace PWCore.IO
 
         public static int GetCode(byte[] buffer)
         {
-            int value = _convertBytes2Int(buffer);
-            return value;
+            return _convertBytes2Int(buffer);
         }
 
         public static byte[] _convertInt2Bytes(int value)

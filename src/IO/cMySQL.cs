@@ -34,26 +34,20 @@ namespace PWCore.IO
         /// </summary>
         public MySqlDataReader ExecuteReader(string sql)
         {
-            MySqlDataReader dr = null;
             MySqlCommand command = new MySqlCommand(sql, cn);
-            dr = command.ExecuteReader();
-            return dr;
+            return command.ExecuteReader();
 
         }
 
         public int ExecuteNonQuery(string sql)
         {
-            int value = 0;
             MySqlCommand command = new MySqlCommand(sql, cn);
-            value = command.ExecuteNonQuery();
-            return value;
+            return command.ExecuteNonQuery();
         }
         public object ExecuteScalar(string sql)
         {
-            object rs = null;
             MySqlCommand command = new MySqlCommand(sql, cn);
-            rs = command.ExecuteScalar();
-            return rs;
+            return command.ExecuteScalar();
         }
 
         /// <summary>
