@@ -9,12 +9,12 @@ namespace PWCore.IO
 
         public const int CLIENT_TIME_OUT_COUNT = 45;
 
-        public const int PLAYER1ST = 0;
-        public const int PLAYER2ND = 1;
-        public const int NUM_SET = 1;
         /// <summary>
         /// Player indexes are 0-based here, matching cActor.Index.
         /// </summary>
+        public const int PLAYER1ST = 0;
+        public const int PLAYER2ND = 1;
+        public const int NUM_SET = 1;
         public const int NUM_TURN_CACHE = 3;
         public static int NUM_ASYNC_SERVER = 1;
 
