@@ -476,25 +476,24 @@ namespace PWCore.IO
         /// Builds a fresh array as code(4) + big-endian size(4) + data, and rebinds the caller's
         /// reference to it. The code bytes must already be in buffer[0..3] before this call.
         /// </summary>
-        public static void SetParam(ref byte[] buffer, byte[] planetWar)
+        public static void SetParam(ref byte[] buffer, byte[] data)
         {
-            //load for click
-            byte[] newBufferClick = new byte[8 + planetWar.Length];
+            byte[] newBuffer = new byte[8 + data.Length];
 
             //size of data
-            int size = planetWar.Length;
+            int size = data.Length;
 
             //set code
-            Buffer.BlockCopy(buffer, 0, newBufferClick, 0, 4);
+            Buffer.BlockCopy(buffer, 0, newBuffer, 0, 4);
 
             //set size
-            Buffer.BlockCopy(_convertInt2Bytes(size), 0, newBufferClick, 4, 4);
+            Buffer.BlockCopy(_convertInt2Bytes(size), 0, newBuffer, 4, 4);
 
             //set data
-            Buffer.BlockCopy(planetWar, 0, newBufferClick, 8, planetWar.Length);
+            Buffer.BlockCopy(data, 0, newBuffer, 8, data.Length);
 
             //copy to old buffer
-            buffer = newBufferClick;
+            buffer = newBuffer;
         }
 
         public static string GetParam(byte[] buffer)
